@@ -34,8 +34,9 @@ namespace AppServer
         }
 
         /// <summary>
-        /// Writes the call to the console and returns the same line: the operation and its
-        /// arguments, object[] items listed.
+        /// Refuses any call but ProgramLogin until the session has logged in, then writes the call
+        /// to the console and returns the same line: the operation and its arguments, object[]
+        /// items listed.
         /// </summary>
         private string Anota(string operacion, params object[] argumentos)
         {
