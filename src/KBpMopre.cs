@@ -63,9 +63,9 @@ namespace KBpMopreBD
 
             try
             {
-                // The retry paths below call this again after InicializaServer. If the first call
-                // got as far as the server before the connection dropped, the delta may be applied
-                // twice.
+                // The CommunicationException path below calls this again after InicializaServer. If
+                // the first call got as far as the server before the connection dropped, the delta
+                // may be applied twice.
                 pDataIn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (pDataIn == null)
                 {
@@ -103,17 +103,9 @@ namespace KBpMopreBD
             }
             catch (TimeoutException timeoutexce)
             {
+                // The server may still apply the delta, so it is not sent again.
                 InicializaServer();
-                pDataIn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (pDataIn == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return pDataIn;
-                }
+                throw new COMException(timeoutexce.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -216,8 +208,7 @@ namespace KBpMopreBD
             catch (TimeoutException timeoutexce)
             {
                 // For a timeout this method does not retry. It reports the inactivity message
-                // instead, while AS_ApplyUpdates, AS_GetRecords and EjecutarSQL reconnect on a
-                // timeout.
+                // instead, while AS_GetRecords reconnects and retries on a timeout.
                 throw new COMException(timeoutexce.GetType().FullName + Message);
             }
             catch (Exception exc)
@@ -580,15 +571,9 @@ namespace KBpMopreBD
             }
             catch (TimeoutException timeoutexce)
             {
+                // The server may still be running the statement, so it is not run again.
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
-                object[] rpDataIN;
-
-                int respuesta = com.EjecutarSQL(pDataIn, out rpDataIN, out pStError);
-
-                pDataOUT = rpDataIN; /*Convierto para poder entregrar la informacion que es del tipo object y que en este caso es un ARRAY*/
-
-                return respuesta;
+                throw new COMException(timeoutexce.GetType().FullName + "  " + Message);
             }
             catch (Exception exc)
             {

@@ -1,8 +1,12 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
 using AppServer;
 using KBpMopreBD;
 using Xunit;
@@ -175,9 +179,12 @@ namespace KBpMopreBD.Tests
             Assert.Equal("AS_GetRecords(Clientes, 1, 0, , { 1 }, dueno)",
                 kbpmopre.AS_GetRecords("Clientes", 1, out recsOut, 0, null, ref parametros, ref ownerData));
 
+            // Mono reports this drop as a timeout, so EjecutarSQL does not run the statement again,
+            // but the next call finds the session rebuilt and logged in.
             Reiniciar();
             object dataOut;
             string stError;
+            Assert.Throws<COMException>(() => kbpmopre.EjecutarSQL(new object[] { "select 1" }, out dataOut, out stError));
             Assert.Equal(0, kbpmopre.EjecutarSQL(new object[] { "select 1" }, out dataOut, out stError));
         }
 
@@ -194,6 +201,57 @@ namespace KBpMopreBD.Tests
             Reiniciar();
             object parametros = 7, ownerData = "dueno";
             Assert.Throws<COMException>(() => kbpmopre.AS_Execute("Clientes", "update", ref parametros, ref ownerData));
+        }
+
+        /// <summary>
+        /// Console for the stand-in that holds each call but ProgramLogin for 3 s after writing it.
+        /// </summary>
+        private class ConsolaLenta : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (!value.StartsWith("ProgramLogin"))
+                {
+                    Thread.Sleep(3000);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Makes the current channel give up on a reply after 1 s.
+        /// </summary>
+        private void AcortarEspera()
+        {
+            object canal = typeof(KBpMopre).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kbpmopre);
+            ((IContextChannel)canal).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
+        [Fact]
+        public void Vencimiento_NoReenviaCambiosNiSQL()
+        {
+            TextWriter consola = Console.Out;
+            ConsolaLenta lenta = new ConsolaLenta();
+            Console.SetOut(lenta);
+            try
+            {
+                Ingresar();
+                AcortarEspera();
+                int errorCount;
+                object ownerData = "dueno";
+                Assert.Throws<COMException>(() => kbpmopre.AS_ApplyUpdates("Clientes", "delta", 0, out errorCount, ref ownerData));
+
+                AcortarEspera();
+                object dataOut;
+                string stError;
+                Assert.Throws<COMException>(() => kbpmopre.EjecutarSQL(new object[] { "insert" }, out dataOut, out stError));
+            }
+            finally
+            {
+                Console.SetOut(consola);
+            }
+            Assert.Single(Regex.Matches(lenta.ToString(), "AS_ApplyUpdates"));
+            Assert.Single(Regex.Matches(lenta.ToString(), "EjecutarSQL"));
         }
 
         [Fact]
