@@ -582,14 +582,17 @@ namespace KBpMopreBD
         }
 
         /// <summary>
-        /// Replaces the channel without closing the old one, which is left for the garbage
-        /// collector to deal with.
+        /// Replaces the channel, aborting the old one so its connection and session are released.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             ServiceWrapper<IKBpMopreWCF> proxyGenerico = new ServiceWrapper<IKBpMopreWCF>(valueA, valueB);
             com = proxyGenerico.Channel;
         }
