@@ -12,7 +12,7 @@ namespace KBpMopreBD
     [Guid("8EAF3C04-48EA-4521-B351-27E51C40A931")]
     public interface IKBpMopre
     {
-        void Set_Appserver(string valueA,string valueB);
+        void Set_Appserver(string direccion,string servicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -28,10 +28,10 @@ namespace KBpMopreBD
         /// </summary>
         private object g_data_in, g_data_out;
         /// <summary>
-        /// g_valueA and g_valueB hold the last arguments to Set_Appserver, so InicializaServer can
-        /// rebuild the channel with the same values.
+        /// g_direccion and g_servicio hold the last arguments to Set_Appserver, so InicializaServer
+        /// can rebuild the channel with the same values.
         /// </summary>
-        private string g_Txterror, g_valueA, g_valueB;
+        private string g_Txterror, g_direccion, g_servicio;
 
         public KBpMopre()
         {
@@ -44,7 +44,7 @@ namespace KBpMopreBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_direccion,g_servicio);
             // Only a return of 1 counts as a failed login. ProgramLogin returns 0 on a
             // communication error or timeout, so a reconnect that still cannot reach the server
             // does not throw here.
@@ -584,16 +584,16 @@ namespace KBpMopreBD
         /// <summary>
         /// Replaces the channel, aborting the old one so its connection and session are released.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string direccion, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_direccion = direccion;
+            g_servicio = servicio;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IKBpMopreWCF> proxyGenerico = new ServiceWrapper<IKBpMopreWCF>(valueA, valueB);
+            ServiceWrapper<IKBpMopreWCF> proxyGenerico = new ServiceWrapper<IKBpMopreWCF>(direccion, servicio);
             com = proxyGenerico.Channel;
         }
 
