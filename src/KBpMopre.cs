@@ -59,15 +59,15 @@ namespace KBpMopreBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object pDataIn;
+            object resultado;
 
             try
             {
                 // The CommunicationException path below calls this again after InicializaServer. If
                 // the first call got as far as the server before the connection dropped, the delta
                 // may be applied twice.
-                pDataIn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pDataIn == null)
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                 {
                     // A null reply becomes DBNull.Value so the COM caller gets a variant it can
                     // handle.
@@ -75,7 +75,7 @@ namespace KBpMopreBD
                 }
                 else
                 {
-                    return pDataIn;
+                    return resultado;
                 }
             }
             catch (System.ServiceModel.FaultException serexc)
@@ -90,15 +90,15 @@ namespace KBpMopreBD
                 // Only one retry is made. If it fails too, that exception goes straight to the
                 // caller without being wrapped in a COMException.
                 InicializaServer();
-                pDataIn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (pDataIn == null)
+                if (resultado == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return pDataIn;
+                    return resultado;
                 }
             }
             catch (TimeoutException timeoutexce)
@@ -142,15 +142,15 @@ namespace KBpMopreBD
             }
 
 
-            object rpDataIn;
+            object resultado;
 
             try
             {
                 // Whatever the service writes back into pDataIn through ref is not copied back to
                 // Params.
-                rpDataIn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
                 Params = ""; /*Es sacado el cache del cursor*/
-                return rpDataIn;
+                return resultado;
             }
             catch (System.ServiceModel.FaultException serexc)
             {
@@ -159,16 +159,16 @@ namespace KBpMopreBD
             catch (CommunicationException comexce)
             {
                 InicializaServer();
-                rpDataIn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
                 Params = ""; /*Es sacado el cache del cursor*/
-                return rpDataIn;
+                return resultado;
             }
             catch (TimeoutException timeoutexce)
             {
                 InicializaServer();
-                rpDataIn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
                 Params = ""; /*Es sacado el cache del cursor*/
-                return rpDataIn;
+                return resultado;
             }
             catch (Exception exc)
             {
@@ -542,11 +542,11 @@ namespace KBpMopreBD
             try
             {
                 object[] pDataIn = (object[])pDataIN;
-                object[] rpDataIN;
+                object[] pDataOut;
 
-                int respuesta = com.EjecutarSQL(pDataIn, out rpDataIN,out pStError);
+                int respuesta = com.EjecutarSQL(pDataIn, out pDataOut,out pStError);
 
-                pDataOUT = rpDataIN; /*Convierto para poder entregrar la informacion que es del tipo object y que en este caso es un ARRAY*/
+                pDataOUT = pDataOut; /*Convierto para poder entregrar la informacion que es del tipo object y que en este caso es un ARRAY*/
 
                 return respuesta;
             }
@@ -561,11 +561,11 @@ namespace KBpMopreBD
                 // succeeded.
                 InicializaServer();
                 object[] pDataIn = (object[])pDataIN;
-                object[] rpDataIN;
+                object[] pDataOut;
 
-                int respuesta = com.EjecutarSQL(pDataIn, out rpDataIN, out pStError);
+                int respuesta = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
 
-                pDataOUT = rpDataIN; /*Convierto para poder entregrar la informacion que es del tipo object y que en este caso es un ARRAY*/
+                pDataOUT = pDataOut; /*Convierto para poder entregrar la informacion que es del tipo object y que en este caso es un ARRAY*/
 
                 return respuesta;
             }
