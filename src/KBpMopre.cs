@@ -489,9 +489,7 @@ namespace KBpMopreBD
             {
                 object[] pDataIn = (object[])pDataIN;
 
-                int respuesta = com.GenerarRMT(pDataIn);
-
-                return respuesta;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.ServiceModel.FaultException serexc)
             {
@@ -593,8 +591,7 @@ namespace KBpMopreBD
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IKBpMopreWCF> proxyGenerico = new ServiceWrapper<IKBpMopreWCF>(direccion, servicio);
-            com = proxyGenerico.Channel;
+            com = new ServiceWrapper<IKBpMopreWCF>(direccion, servicio).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
